@@ -42,10 +42,9 @@ namespace SceHelper
 
             List<string> numbers = new List<string>();
 
-            string number;
             foreach (SKYPE4COMLib.User user in friends)
             {
-                number = user.PhoneMobile;
+                string number = user.PhoneMobile;
 
                 if (!string.IsNullOrEmpty(number))
                 {
@@ -55,8 +54,8 @@ namespace SceHelper
 
             //Send all numbers
             sw.WriteLine(numbers.Count);
-            foreach (var number_ in numbers)
-                sw.WriteLine(number_);
+            foreach (var number in numbers)
+                sw.WriteLine(number);
         }
 
         public void SearchForUsers(StreamWriter sw, StreamReader sr)
