@@ -16,7 +16,7 @@ namespace SceHelper.Tests
             "Handle: carol\nCountry: Canada\nPhoneHome: +200\nPhoneOffice: +300\n\n";
 
         private static readonly string Helper = Path.Combine(
-            AppContext.BaseDirectory.Replace(Path.Combine("tests", "SceHelper.Tests"), "002_SceHelper"), "SceHelper.dll");
+            AppContext.BaseDirectory.Replace(Path.Combine("tests", "SceHelper.Tests"), "SceHelper"), "SceHelper.dll");
 
         private record Result(string Answer, string Output, int ExitCode, string Log);
 
