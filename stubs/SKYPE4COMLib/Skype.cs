@@ -63,7 +63,7 @@ namespace SKYPE4COMLib
 
         public ChatMessage SendMessage(string Username, string Text)
         {
-            return Find(Username) == null ? null : new Chat(Username).SendMessage(Text);
+            return CreateChatWith(Username)?.SendMessage(Text);
         }
 
         public SmsMessage CreateSms(TSmsMessageType MessageType, string TargetNumbers)
